@@ -120,16 +120,16 @@ namespace AutoImportSvc
 
             iTempo = segundos;
 
-            string str = iniFn.ReadINI(filename, "Debug", "Debug").ToUpper().Substring(1, 1);
-            // Debug mode is on when the character read is 1, T, Y or S, which covers true, yes and
-            // sim. Any other value leaves it off.
+            string str = (iniFn.ReadINI(filename, "Debug", "Debug") + " ").ToUpper().Substring(0, 1);
+            // Debug mode is on when the first character is 1, T, Y or S, which covers true, yes and
+            // sim. Any other value, or none, leaves it off.
             bModoDebug = (str == "1" || str == "T" || str == "Y" || str == "S");
 
             // The Srv/ModoDebug key is checked only when the Debug section did not already turn
             // debug mode on.
             if (!bModoDebug)
             {
-                str = iniFn.ReadINI(filename, section1, "ModoDebug").ToUpper().Substring(1, 1);
+                str = (iniFn.ReadINI(filename, section1, "ModoDebug") + " ").ToUpper().Substring(0, 1);
                 bModoDebug = (str == "1" || str == "T" || str == "Y" || str == "S");
             }
 
@@ -199,10 +199,11 @@ namespace AutoImportSvc
 
         /// <summary>
         /// This returns true if at least one configured view is assigned to this computer by name
-        /// or IP. A null list gives false.
+        /// or IP. The views are loaded first. A null list gives false.
         /// </summary>
         private bool ProcessamentoViewNestaMaquina()
         {
+            ObtemListaViews();
             if (listaDeViews != null)
             {
                 foreach (AIView aiview in listaDeViews)
