@@ -8,9 +8,9 @@ namespace AutoImportSvc.Tests
         private const string Worker = @"C:\Ixvovik\AutoImportWorker.exe";
         private const string ViewWorker = @"C:\Ixvovik\AIViewWorker.exe";
 
-        // Hora1 now and Hora2 a minute on, so the time is due whichever minute the tick falls in.
-        private static readonly DateTime Agora = DateTime.Now;
-        private static readonly DateTime Depois = Agora.AddMinutes(1);
+        // A time now and one a minute on, so one is due whichever minute the tick falls in.
+        private readonly DateTime Agora = DateTime.Now;
+        private DateTime Depois => Agora.AddMinutes(1);
 
         private static Ambiente Prepara(string config = "")
         {
