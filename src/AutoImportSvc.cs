@@ -99,10 +99,10 @@ namespace AutoImportSvc
                 Stop();
             }
 
-            if (!iniFile.ToUpper().EndsWith(".INI")) iniFile += ".INI";
+            if (iniFile != "" && !iniFile.ToUpper().EndsWith(".INI")) iniFile += ".INI";
             // A bare file name is placed under C:\Ixvovik\CONFIG. A value that already starts
-            // with C:\IXVOVIK, in any letter case, is kept as it is.
-            if (!iniFile.ToUpper().StartsWith(@"C:\IXVOVIK")) iniFile = @"C:\Ixvovik\CONFIG\" + iniFile;
+            // with C:\IXVOVIK, in any letter case, is kept as it is. No INI stays "".
+            if (iniFile != "" && !iniFile.ToUpper().StartsWith(@"C:\IXVOVIK")) iniFile = @"C:\Ixvovik\CONFIG\" + iniFile;
 
             int segundos;
 
@@ -505,6 +505,7 @@ namespace AutoImportSvc
 
         private void Processa_Views()
         {
+            if (listaDeViews == null) return;
             // deveSair is set by OnStop, and it ends the loop before the next view is launched.
             foreach(AIView aiview in listaDeViews)
             {
@@ -581,7 +582,7 @@ namespace AutoImportSvc
             ProcessStartInfo psi = new ProcessStartInfo(@"C:\Ixvovik\AIViewWorker.exe", args);
             psi.UseShellExecute = false;
             psi.WindowStyle = ProcessWindowStyle.Hidden;
-            Process.Start(psi);
+            Process.Start(psi)?.Dispose();
             // This pause spaces process launches half a second apart. It also makes each tick
             // longer, by 500 ms for each worker started.
             System.Threading.Thread.Sleep(500);
@@ -590,6 +591,7 @@ namespace AutoImportSvc
 
         private void Processa_Horarios()
         {
+            if (listaDeHorarios == null) return;
             foreach (AIHorario aiH in listaDeHorarios)
             {
                 // The stop flag is checked before each series and each machine entry, so no new
@@ -638,7 +640,7 @@ namespace AutoImportSvc
             if (usarModoDebug) args += " /DEBUG";
             ProcessStartInfo psi = new ProcessStartInfo(@"C:\Ixvovik\AutoImportWorker.exe", args);
             psi.UseShellExecute = false;
-            Process.Start(psi);
+            Process.Start(psi)?.Dispose();
             System.Threading.Thread.Sleep(500);
         }
 
@@ -693,8 +695,8 @@ namespace AutoImportSvc
 
         /// <summary>
         /// deveSair is set first so that running loops stop launching workers. Then, while a list
-        /// load is in progress, up to six one-second extensions are requested before the timers are
-        /// disposed.
+        /// load is in progress, up to six one-second extensions are requested and waited for before
+        /// the timers are disposed.
         /// </summary>
         protected override void OnStop()
         {
@@ -703,7 +705,11 @@ namespace AutoImportSvc
                 deveSair = true;
 
                 for (int i = 0; i < 6; i++)
-                    if (!podeSair) RequestAdditionalTime(1000);
+                    if (!podeSair)
+                    {
+                        RequestAdditionalTime(1000);
+                        System.Threading.Thread.Sleep(1000);
+                    }
 
                 timerWorker.Stop();
                 timerWorker.Dispose();
