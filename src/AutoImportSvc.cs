@@ -104,21 +104,21 @@ namespace AutoImportSvc
             // with C:\IXVOVIK, in any letter case, is kept as it is. No INI stays "".
             if (iniFile != "" && !iniFile.ToUpper().StartsWith(@"C:\IXVOVIK")) iniFile = @"C:\Ixvovik\CONFIG\" + iniFile;
 
-            int segundos;
+            int minutos;
 
             try
             {
-                segundos = Convert.ToInt32(iniFn.ReadINI(filename, section1, "MinutosAteProximaVerificacaoPastas"));
+                minutos = Convert.ToInt32(iniFn.ReadINI(filename, section1, "MinutosAteProximaVerificacaoPastas"));
             }
             catch
             {
-                segundos = 30;
+                minutos = 30;
             }
             // Values that are zero, negative or cannot be parsed all fall back to 30. The value is
             // in minutes.
-            if (segundos < 1) segundos = 30;
+            if (minutos < 1) minutos = 30;
 
-            iTempo = segundos;
+            iTempo = minutos;
 
             string str = (iniFn.ReadINI(filename, "Debug", "Debug") + " ").ToUpper().Substring(0, 1);
             // Debug mode is on when the first character is 1, T, Y or S, which covers true, yes and
@@ -147,7 +147,7 @@ namespace AutoImportSvc
             var host = System.Net.Dns.GetHostEntry(System.Net.Dns.GetHostName());
             foreach (var ip in host.AddressList)
             {
-                if (sEnderecoIP.ToString() == ip.ToString())
+                if (sEnderecoIP == ip.ToString())
                 {
                     return true;
                 }
